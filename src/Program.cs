@@ -30,6 +30,7 @@ namespace ZentaVia
             MainForm.FormClosed += new FormClosedEventHandler(MainForm_FormClosed);
             MainForm.Visible = !GetHideAtStartup();
             Application.Run();
+            if (Server.IsWorking) Server.Stop();
             Properties.Settings.Default.Barcodes = Barcodes.Items.ToString();
             Properties.Settings.Default.Templates = Templates.Items.ToString();
             Properties.Settings.Default.Save();
@@ -79,7 +80,7 @@ namespace ZentaVia
             }
         }
 
-        static void StartMenuItem_Click(object sender, EventArgs e)
+        internal static void StartMenuItem_Click(object sender, EventArgs e)
         {
             if (Server.IsWorking)
             {
