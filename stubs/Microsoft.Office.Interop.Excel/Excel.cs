@@ -304,7 +304,7 @@ namespace Microsoft.Office.Interop.Excel
                 short index = range.Book.GetCustomPalette().FindSimilarColor((byte)color, (byte)(color >> 8),
                     (byte)(color >> 16)).Indexed;
                 range.SetStyleProperty(CellUtil.FILL_FOREGROUND_COLOR, index);
-                range.SetStyleProperty(CellUtil.FILL_PATTERN, FillPattern.SolidForeground);
+                range.SetStyleProperty(CellUtil.FILL_PATTERN, (short)FillPattern.SolidForeground);
             }
         }
     }
