@@ -363,18 +363,21 @@ namespace ZentaVia
             Cost = cost;
         }
 
+        [DisplayName("Шаблон")]
         public string Template
         {
             get;
             set;
         }
 
+        [DisplayName("Описание")]
         public string Description
         {
             get;
             set;
         }
 
+        [DisplayName("Цена")]
         public string Cost
         {
             get;

@@ -163,5 +163,22 @@ namespace ZentaVia.Tests
             }
             Program.Server.ClientConnected -= handler;
         }
+
+        [Fact]
+        public void SettingsEditedInTheMainWindowTakeEffect()
+        {
+            ushort port = Program.Server.Port;
+            using (MainForm form = new MainForm())
+            {
+                NumericUpDown nudPort = (NumericUpDown)form.Controls.Find("nudPort", true).Single();
+                nudPort.Value = port + 1;
+                Assert.Equal(port + 1, Properties.Settings.Default.Port);
+                Assert.Equal(port + 1, Program.Server.Port);
+                nudPort.Value = port;
+
+                ((ComboBox)form.Controls.Find("cbExportFormat", true).Single()).SelectedItem = "xls";
+                Assert.Equal("xls", Properties.Settings.Default.ExportFormat);
+            }
+        }
     }
 }
