@@ -473,17 +473,19 @@ namespace ZentaVia
         {
             Items.Clear();
 
+            Microsoft.Office.Interop.Excel.Application application = null;
+            Microsoft.Office.Interop.Excel.Workbook book = null;
+            object missing = Type.Missing;
             try
             {
-                Microsoft.Office.Interop.Excel.Application application = new Microsoft.Office.Interop.Excel.Application();
+                application = new Microsoft.Office.Interop.Excel.Application();
                 application.DisplayAlerts = false;
                 application.ScreenUpdating = false;
                 application.Visible = false;
                 application.UserControl = false;
                 application.Interactive = false;
 
-                object missing = Type.Missing;
-                Microsoft.Office.Interop.Excel.Workbook book = application.Workbooks.Open(fileName, 0, false, 5, missing, missing, false, Microsoft.Office.Interop.Excel.XlPlatform.xlWindows, missing, true, false, 0, true, false, false);
+                book = application.Workbooks.Open(fileName, 0, false, 5, missing, missing, false, Microsoft.Office.Interop.Excel.XlPlatform.xlWindows, missing, true, false, 0, true, false, false);
                 Microsoft.Office.Interop.Excel.Worksheet sheet = book.Sheets[1] as Microsoft.Office.Interop.Excel.Worksheet;
 
                 bool endReached = false;
@@ -502,14 +504,18 @@ namespace ZentaVia
                     row++;
                 }
                 while (!endReached);
-
-                book.Close(true, fileName, missing);
-
-                application.Quit();
             }
             catch (Exception ex)
             {
                 Program.Logger.AddMessage(Logger.MessageType.Critical, "Ошибка выгрузки: " + ex.Message);
+            }
+            finally
+            {
+                if (book != null)
+                    book.Close(true, fileName, missing);
+
+                if (application != null)
+                    application.Quit();
             }
         }
     }
