@@ -233,9 +233,7 @@ namespace ZentaVia
             {
                 ReadExactly(stream, rbuffer);
                 KeyValuePair<long, int> pair = DataClient.ReadPair(rbuffer);
-                long key = pair.Key;
-                int value = pair.Value;
-                ReceivedData[key] = value;
+                ReceivedData[pair.Key] = pair.Value;
                 index++;
                 OnProgressChanged(this, index, count);
                 Thread.Sleep(0);
