@@ -60,10 +60,9 @@ namespace ZentaVia
 
         static void server_IsWorkingChanged(object sender, EventArgs e)
         {
-            var isWorking = Server.IsWorking;
             if (NotifyIcon.ContextMenu != null)
             {
-                NotifyIcon.ContextMenu.MenuItems[1].Text = isWorking ? "Остановить" : "Запустить";
+                NotifyIcon.ContextMenu.MenuItems[1].Text = Server.IsWorking ? "Остановить" : "Запустить";
             }
         }
 
