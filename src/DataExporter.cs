@@ -67,10 +67,10 @@ namespace ZentaVia
                 }
                 range = worksheet.Range[worksheet.Cells[2, 1], worksheet.Cells[row, 2]];
                 range.NumberFormat = "#";
-                object Nothing = System.Type.Missing;
-                workbook.SaveAs(fileName, Excel.XlFileFormat.xlWorkbookNormal, Nothing, Nothing, Nothing, Nothing,
-                    Excel.XlSaveAsAccessMode.xlNoChange, Nothing, Nothing, Nothing, Nothing, Nothing);
-                workbook.Close(true, fileName, Nothing);
+                object missing = System.Type.Missing;
+                workbook.SaveAs(fileName, Excel.XlFileFormat.xlWorkbookNormal, missing, missing, missing, missing,
+                    Excel.XlSaveAsAccessMode.xlNoChange, missing, missing, missing, missing, missing);
+                workbook.Close(true, fileName, missing);
                 app.Quit();
             }
             catch (Exception exp)
